@@ -42,8 +42,8 @@ namespace ColoredPortals
 
         private void Update()
         {
-            var zdo = _view != null && _view.IsValid() ? _view.GetZDO() : null;
-            if (zdo == null || PortalColorStore.IsManagedByOtherMod(zdo))
+            var zdo = OwnZdo();
+            if (zdo == null)
             {
                 return;
             }
@@ -66,8 +66,8 @@ namespace ColoredPortals
         /// </summary>
         internal void ForceRefresh()
         {
-            var zdo = _view != null && _view.IsValid() ? _view.GetZDO() : null;
-            if (zdo == null || PortalColorStore.IsManagedByOtherMod(zdo))
+            var zdo = OwnZdo();
+            if (zdo == null)
             {
                 return;
             }
@@ -96,6 +96,15 @@ namespace ColoredPortals
             {
                 RestoreVanillaColors();
             }
+        }
+
+        /// <summary>
+        /// The portal's ZDO, or null when there is none or another mod manages the portal.
+        /// </summary>
+        private ZDO OwnZdo()
+        {
+            var zdo = _view != null && _view.IsValid() ? _view.GetZDO() : null;
+            return zdo == null || PortalColorStore.IsManagedByOtherMod(zdo) ? null : zdo;
         }
 
         private void SaveVanillaColors()
