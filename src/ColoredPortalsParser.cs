@@ -91,10 +91,10 @@ namespace ColoredPortals
                 return CheckLength(TagParseResult.Plain(trimmed, null), maxTagLength);
             }
 
-            var function = trimmed.Substring(0, splitAt).Trim();
+            var typedName = trimmed.Substring(0, splitAt).Trim();
             var rest = trimmed.Substring(splitAt + 1).Trim();
 
-            var matchName = function.ToLowerInvariant();
+            var matchName = typedName.ToLowerInvariant();
             bool paletteMatch = matchName.Length > 0 && palette.Contains(matchName);
             // The pack set is checked only when the palette missed, so a name found in both is a
             // plain palette color with IsMixed false.
@@ -125,9 +125,9 @@ namespace ColoredPortals
                 : " Pack names for mixed colors: "
                   + string.Join(", ", packs.OrderBy(name => name, StringComparer.Ordinal)) + ".";
 
-            string warning = function.Length == 0
+            string warning = typedName.Length == 0
                 ? "Nothing before '=', so the whole text is used as the tag."
-                : "'" + function + "' is not a color. Valid colors: " + paletteList + "."
+                : "'" + typedName + "' is not a color. Valid colors: " + paletteList + "."
                   + packList + " The whole text is used as the tag.";
 
             // Here the tag keeps the '=' and both sides, so 'foo=Home' becomes an 8-character tag,
@@ -165,7 +165,7 @@ namespace ColoredPortals
 
             // Control characters such as tabs or newlines are removed anywhere in the text, and
             // then the outer spaces are trimmed.
-            return new string(input.Where(value => !char.IsControl(value)).ToArray()).Trim();
+            return new string(input.Where(character => !char.IsControl(character)).ToArray()).Trim();
         }
     }
 }
